@@ -91,6 +91,29 @@ namespace Agilent.SA.Vma
       }
 
       /// <summary>
+      /// Creates the mode's own parameters and actions, and registers each in the data dictionary
+      /// by name.
+      /// </summary>
+      private void InitializeDataObjects()
+      {
+         _extGainValueSelect = new EnumParameter(ExtGain.Pre);
+         DataDictionary["Ext Gain Value Select"] = _extGainValueSelect;
+
+         _dataSource = new EnumParameter(DataSourceSoapp.UseInput);
+         DataDictionary["Data Source"] = _dataSource;
+
+         _currentMeasToCaptureBuffer = new ImmediateAction();
+         DataDictionary["Current Meas To Capture Buffer"] = _currentMeasToCaptureBuffer;
+
+         _isCaptureBufferValid = new BooleanParameter(false);
+         DataDictionary["Capture Buffer Valid"] = _isCaptureBufferValid;
+
+         // CalcClimitsFail registers "Calculate Climits Fail" itself.
+         _calcClimitsFail = new CalcClimitsFail(DataDictionary);
+         _calcDataCompPeak = new CalcDataCompPeak(this);
+      }
+
+      /// <summary>
       /// This is called when the application is selected.  Everything is set up
       /// to safely reference the application's parameters in a safe fashion.  For more
       /// advanced applications, calls might need to be deferred to the PowerOnPreset phase
