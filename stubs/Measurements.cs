@@ -13,8 +13,6 @@ using Agilent.SA.Application;
 using Agilent.SA.FrameworkCore;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Measurements;
-using Agilent.SA.Measurements.Waveform;
-using Agilent.SA.Measurements.DDemod;
 using Agilent.SA.Types;
 using Xsa.Measurement.Core;
 
