@@ -218,16 +218,16 @@ namespace Agilent.SA.Vma
          // measurement before any swap event fires.
          MeasurementSwitched(this, EventArgs.Empty);
 
-         IBooleanParameter command = DataDictionary.SafeGet<IBooleanParameter>("Electrical Atten State");
+         IBooleanParameter electricalAttenState = DataDictionary.SafeGet<IBooleanParameter>("Electrical Atten State");
          // this allows reentrant calls...
-         command.AllowReentrantCalls = true;
+         electricalAttenState.AllowReentrantCalls = true;
          // DefaultValue and Value are both set, so a preset also lands on electrical attenuation
          // enabled.
-         command.DefaultValue = true;
-         command.Value = true;
+         electricalAttenState.DefaultValue = true;
+         electricalAttenState.Value = true;
 
-         IEnumParameter fechttenMinRawScpi = DataDictionary.SafeGet<IEnumParameter>("Pre-Adjust Atten");
-         fechttenMinRawScpi.AllowReentrantCalls = true;
+         IEnumParameter preAdjustAtten = DataDictionary.SafeGet<IEnumParameter>("Pre-Adjust Atten");
+         preAdjustAtten.AllowReentrantCalls = true;
 
          GlobalStateUtility.InitGlobalCenterFrequencySupportedState(DataDictionary);
          // This runs last because it may remove the DDemod or OFDM measurement; it needs
